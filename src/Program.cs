@@ -85,16 +85,18 @@ namespace xml2html
                 settings.Encoding = System.Text.Encoding.UTF8;
                 settings.Indent = true;
                 settings.IndentChars = " ";
-                writer = XmlWriter.Create(htmlFilePath, settings);
-                // The parameter is always added, with no namespace, so the stylesheet sees an
-                // empty string when no language code is given.
-                myarg.AddParam("argLanguageCode", "", languageCode);   //adds the value for $argLanguageCode
-                // Passing the node, not the document, makes it the stylesheet's root context, so
-                // "/" patterns match from that node; with no path the whole document is used.
-                xslComTran.Transform(xNode, myarg, writer);
-                // Closing flushes the buffered output to the file; if Transform throws, this is
-                // skipped and the writer stays open with a partial file.
-                writer.Close();
+                // The using closes the writer even when Transform throws.
+                using (writer = XmlWriter.Create(htmlFilePath, settings))
+                {
+                    // The parameter is always added, with no namespace, so the stylesheet sees an
+                    // empty string when no language code is given.
+                    myarg.AddParam("argLanguageCode", "", languageCode);   //adds the value for $argLanguageCode
+                    // Reading the node through an XmlNodeReader makes it the stylesheet's root, so
+                    // "/" patterns match from that node; with no path the whole document is used.
+                    xslComTran.Transform(new XmlNodeReader(xNode), myarg, writer);
+                    // Closing flushes the buffered output to the file.
+                    writer.Close();
+                }
             }
             catch (Exception oEx)
             {
