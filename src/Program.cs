@@ -20,7 +20,6 @@ namespace xml2html
             XmlWriter writer;
             XmlWriterSettings settings;
             XsltArgumentList myarg;
-            Exception ex;
 
             // load Xsl into XslTransform
             try
@@ -29,9 +28,8 @@ namespace xml2html
                 xslComTran = new XslCompiledTransform();
                 xslComTran.Load(xslFilePath);
             }
-            catch (Exception oEx)
+            catch (Exception ex)
             {
-                ex = oEx as Exception;
                 Console.WriteLine("Failed to load XSL file '" + xslFilePath + "': " + ex.Message);
                 return;
             }
@@ -45,9 +43,8 @@ namespace xml2html
                 xdoc.XmlResolver = null;
                 xdoc.Load(xmlFilePath);
             }
-            catch (Exception oEx)
+            catch (Exception ex)
             {
-                ex = oEx as Exception;
                 Console.WriteLine("Failed to load XML file '" + xmlFilePath + "': " + ex.Message);
                 return;
             }
@@ -64,9 +61,8 @@ namespace xml2html
                     xNode = xdoc.SelectSingleNode(xPath);
                 }
             }
-            catch (Exception oEx)
+            catch (Exception ex)
             {
-                ex = oEx as Exception;
                 Console.WriteLine("Failed to select xPath '" + xPath + "': " + ex.Message);
                 return;
             }
@@ -98,9 +94,8 @@ namespace xml2html
                     writer.Close();
                 }
             }
-            catch (Exception oEx)
+            catch (Exception ex)
             {
-                ex = oEx as Exception;
                 Console.WriteLine("Failed to transport file: " + ex.Message);
                 return;
             }
